@@ -10,7 +10,7 @@ namespace ControlServiceUI
     {
         public BrowserWindow()
         {
-            // Builds the window from its XAML, which holds only an empty grid.
+            // Builds the window from its XAML: a grid holding the WebBrowser that shows the page.
             InitializeComponent();
         }
     }

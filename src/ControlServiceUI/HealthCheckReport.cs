@@ -124,6 +124,7 @@ namespace ControlServiceUI
             Errors = new Dictionary<string, string>();
             // Set the IP address of the connection
             ConnectionIpAddress = SettingsService.GetSettings().ConnectionIpAddress;
+            Settings = SettingsService.GetSettings();
 
         }
 
@@ -176,7 +177,7 @@ namespace ControlServiceUI
             // here, as with the dictionaries above.
             foreach (var installedSoftware  in LauncherVersionsInstalled)
             {
-                sb.Append($"<li>{installedSoftware.Version} - {installedSoftware.Version}</li>");
+                sb.Append($"<li>{installedSoftware.Version} - {installedSoftware.Path}</li>");
             }
             sb.Append("</ul></td></tr>");
 
@@ -185,7 +186,7 @@ namespace ControlServiceUI
             sb.Append("<ul>");
             foreach (var installedSoftware in CSVersionsInstalled)
             {
-                sb.Append($"<li>{installedSoftware.Version} - {installedSoftware.Version}</li>");
+                sb.Append($"<li>{installedSoftware.Version} - {installedSoftware.Path}</li>");
             }
             sb.Append("</ul></td></tr>");
 
@@ -194,7 +195,7 @@ namespace ControlServiceUI
             sb.Append("<ul>");
             foreach (var installedSoftware in AgentVersionsInstalled)
             {
-                sb.Append($"<li>{installedSoftware.Version} - {installedSoftware.Version}</li>");
+                sb.Append($"<li>{installedSoftware.Version} - {installedSoftware.Path}</li>");
             }
             sb.Append("</ul></td></tr>");
 

@@ -165,11 +165,11 @@ namespace ControlServiceUI
         {
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.FileName = Path.GetFileName(_filePath);
+            sfd.DefaultExt = ".log";
             if (sfd.ShowDialog() == true)
             {
-                // Appends rather than overwrites, and adds ".log" to the chosen name, so an
-                // existing file grows.
-                File.AppendAllLines(sfd.FileName + ".log", LogLines);
+                // Replaces the chosen file; a name typed without an extension gets ".log".
+                File.WriteAllLines(sfd.FileName, LogLines);
                 MessageBox.Show("File saved: " + sfd.FileName);
             }
         }

@@ -11,8 +11,12 @@ namespace ControlServiceUI
 {
     public class LaunchModule
     {
+        /// <summary>
+        /// Starts nothing and returns null when no version is given, as when none is installed.
+        /// </summary>
         static public Process StartProcess(string processName, SoftwareInfo info)
         {
+            if (info == null) return null;
             Process process = new Process();
             process.StartInfo = new ProcessStartInfo()
             {
@@ -129,8 +133,7 @@ namespace ControlServiceUI
             }
             else if (error)
             {
-                FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(process.StartInfo.FileName);
-                Version ver = new Version(fvi.FileVersion);
+                Version ver = GetProcessVersion(process);
 
                 return StartProcess(processName, GetPreviousVersion(GetInstalledVersions(processName), ver));
             }
@@ -139,7 +142,8 @@ namespace ControlServiceUI
 
         static public async Task<Process> Restart(Process process, string processName)
         {
-            // Read before stopping, because the version comes from the live process.
+            // Read before stopping, because the version comes from the live process. When that
+            // version is no longer installed, the latest one is started.
             SoftwareInfo version = GetCurrentVersion(process, processName);
 
             if (process == null)
@@ -148,7 +152,7 @@ namespace ControlServiceUI
             }
             StopProcess(process);
 
-            return StartProcess(processName, version);
+            return StartProcess(processName, version ?? GetLatestVersion(processName));
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Versioning;
 using System.Threading;
+using System.Threading.Tasks;
 using Ui.Settings;
 using Xunit;
 
@@ -109,8 +110,9 @@ namespace ControlServiceUI.Tests
 
         [Fact]
         [SupportedOSPlatform("linux")]
-        public void StartProcessRunsTheProgramInItsFolderAndStopProcessEndsIt()
+        public async Task StartProcessRunsTheProgramInItsFolderAndStopProcessEndsIt()
         {
+            NewInstallPath();
             string folder = Directory.CreateTempSubdirectory().FullName;
             string script = Path.Combine(folder, "ControlService.exe");
             File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > arguments\nexec sleep 60\n");
@@ -123,6 +125,14 @@ namespace ControlServiceUI.Tests
             Assert.Equal("-startup", File.ReadAllText(arguments).Trim());
             Assert.Null(LaunchModule.StopProcess(process));
             Assert.True(process.HasExited);
+
+            // With nothing installed, a restart of a version that is not installed, a start and a
+            // fallback from a process this class did not start all start nothing.
+            process = LaunchModule.StartProcess("ControlService", new SoftwareInfo() { Version = new Version(1, 0), Path = script });
+            Assert.Null(await LaunchModule.Restart(process, "ControlService"));
+            Assert.True(process.HasExited);
+            Assert.Null(LaunchModule.StartStop(null!, "ControlService", false));
+            Assert.Null(LaunchModule.StartStop(Process.GetCurrentProcess(), "ControlService", true));
         }
     }
 }

@@ -87,11 +87,11 @@ namespace ControlServiceUI
         /// Picks the highest version below the given one; if none is lower, falls back to the
         /// list's last entry, which is in directory order, not sorted.
         /// </summary>
-        private static SoftwareInfo GetPreviousVersion(List<SoftwareInfo> list, Version latestLaucnhed)
+        private static SoftwareInfo GetPreviousVersion(List<SoftwareInfo> list, Version latestLaunched)
         {
             foreach (SoftwareInfo i in list.OrderByDescending(i => i.Version))
             {
-                if (i.Version < latestLaucnhed)
+                if (i.Version < latestLaunched)
                 {
                     return i;
                 }

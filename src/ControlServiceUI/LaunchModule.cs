@@ -25,7 +25,7 @@ namespace ControlServiceUI
                 RedirectStandardOutput = false,
                 UseShellExecute = false,
                 CreateNoWindow = true,
-                Arguments = $"-startup"
+                Arguments = "-startup"
             };
             process.Start();
             return process;
@@ -53,16 +53,14 @@ namespace ControlServiceUI
             try
             {
                 FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(process.StartInfo.FileName);
-                Version ver = new Version(fvi.FileVersion);
-                return ver;
+                return new Version(fvi.FileVersion);
             }
             catch
             {
                 try
                 {
                     FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(process.MainModule.FileName);
-                    Version ver = new Version(fvi.FileVersion);
-                    return ver;
+                    return new Version(fvi.FileVersion);
                 }
                 catch
                 {
@@ -117,8 +115,7 @@ namespace ControlServiceUI
         {
             process.Kill();
             process.WaitForExit();
-            process = null;
-            return process;
+            return null;
         }
 
         /// <summary>

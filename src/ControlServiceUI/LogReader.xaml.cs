@@ -13,7 +13,7 @@ using System.Windows.Media;
 namespace ControlServiceUI
 {
     /// <summary>
-    /// Interaction logic for Logreader.xaml
+    /// Interaction logic for LogReader.xaml
     /// </summary>
     public partial class LogReader : Window
     {
@@ -185,11 +185,11 @@ namespace ControlServiceUI
                 return DependencyProperty.UnsetValue;
             // Any line containing "err" in any case is red, and this takes priority over search
             // highlighting.
-            if (((ListBoxItem)item).DataContext.ToString().ToLower().Contains("err"))
+            if (item.DataContext.ToString().ToLower().Contains("err"))
             {
                 return Brushes.Red;
             }
-            else if (((ListBoxItem)item).DataContext.ToString().ToLower().Contains(LogReader.SearchBoxText.ToLower())
+            else if (item.DataContext.ToString().ToLower().Contains(LogReader.SearchBoxText.ToLower())
                 && LogReader.SearchBoxText != "")
             {
                 return Brushes.Green;

@@ -35,7 +35,7 @@ namespace Ui.Settings
                 Directory.CreateDirectory(Path.GetDirectoryName(_fileName));
 
                 string output = JsonConvert.SerializeObject(settings, Formatting.Indented);
-                using (StreamWriter outputFile = new StreamWriter(Path.Combine(new string[] { _fileName })))
+                using (StreamWriter outputFile = new StreamWriter(_fileName))
                 {
                     outputFile.WriteLine(output);
                 }
@@ -50,7 +50,7 @@ namespace Ui.Settings
                     // defaults rather than return null.
                     if(settings == null) settings = new Settings();
                 }
-                using (StreamWriter outputFile = new StreamWriter(Path.Combine(new string[] { _fileName })))
+                using (StreamWriter outputFile = new StreamWriter(_fileName))
                 {
                     outputFile.WriteLine(JsonConvert.SerializeObject(settings, Formatting.Indented));
                 }

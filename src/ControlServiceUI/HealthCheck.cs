@@ -13,7 +13,7 @@ namespace ControlServiceUI
         /// </summary>
         public static HealthCheckReport GetReport()
         {        
-            HealthCheckReport report = new HealthCheckReport(FormatSize(CalculateFolderSize(Ui.Settings.SettingsService.GetSettings().LCSInstallationPath)),
+            HealthCheckReport report = new HealthCheckReport(FormatSize(CalculateFolderSize(SettingsService.GetSettings().LCSInstallationPath)),
                 LaunchModule.GetInstalledVersions(Process.GetCurrentProcess().ProcessName), 
                 LaunchModule.GetInstalledVersions(MainWindow.ControlServiceProcName),
                 LaunchModule.GetInstalledVersions(MainWindow.AgentProcName) );

@@ -108,7 +108,7 @@ namespace ControlServiceUI
         /// </summary>
         /// <param name="folderSize"> LCS Folder Size </param>
         /// <param name="launcherVersions"> Launcher versions installed </param>
-        /// <param name="csVersions"> Control System versions installed </param>
+        /// <param name="csVersions"> Control Service versions installed </param>
         /// <param name="agentVersions"> Agent versions installed </param>
         public HealthCheckReport(string folderSize, List<SoftwareInfo> launcherVersions, List<SoftwareInfo> csVersions, List<SoftwareInfo> agentVersions)
         {
@@ -144,7 +144,7 @@ namespace ControlServiceUI
         {
             var sb = new StringBuilder();
             // One two-column row per section, in this order: folder size, warnings, errors, then
-            // launcher, control-system and agent versions.
+            // launcher, Control Service and Agent versions.
             sb.Append("<table border='1'>");
 
             // LCS Folder Size
